@@ -5,6 +5,22 @@ namespace QuadaRo.AppList
 {
     public class TSApplicationItem
     {
+        public enum AppType
+        {
+            QuadaRo = 0,
+            EL = 1,
+            Custom = 2,
+            Account = 3,
+            XWin = 4,
+            Version = 5
+        }
+
+        public enum AppStatus
+        {
+            Regular = 0,
+            New = 1
+        }
+
         public TSApplicationItem()
         {
             // -1 marks an item with no default position.

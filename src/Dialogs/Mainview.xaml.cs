@@ -101,6 +101,7 @@ namespace QuadaRo.AppList.Dialogs
         {
             var hwnd = new WindowInteropHelper(this).Handle;
             HwndSource.FromHwnd(hwnd).AddHook(ChildHwndSourceHook);
+            OpeningAnimation();
         }
         /// <summary>
         /// Answering WM_GETDLGCODE with DLGC_WANTALLKEYS makes a host dialog manager pass every key
@@ -273,8 +274,8 @@ namespace QuadaRo.AppList.Dialogs
             }
         }
         /// <summary>
-        /// SetFeedBackApp changes this instance's properties in place. FeedBackItem's own setter
-        /// does not fire for those changes.
+        /// SetFeedBackApp changes this instance's properties in place, then raises FeedBackItem's
+        /// change so the button's bindings read them again.
         /// </summary>
         private ListItem _feedBackItem = new ListItem("", IntPtr.Zero, 0, "", "");
         private void ProcessItemSelected()
@@ -324,13 +325,14 @@ namespace QuadaRo.AppList.Dialogs
             
             // CreateBitmapSourceFromHIcon copies the pixels, so the BitmapSource stays usable
             // after the Icon wrapper is disposed.
-            using (Icon icon = Icon.FromHandle(item.Icon))
+            using (Icon icon = System.Drawing.Icon.FromHandle(item.Icon))
             {
                 FeedBackItem.ItemIcon = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, new Int32Rect(0, 0, icon.Width, icon.Height), BitmapSizeOptions.FromEmptyOptions());
             }
 
             FeedBackItem.Caption = item.Caption;
             FeedBackItem.IsVisible = true;
+            OnPropertyChanged("FeedBackItem");
         }
         private void ModelUIAddItem(TSApplicationItem item)
         {

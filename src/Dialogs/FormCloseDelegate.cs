@@ -1,0 +1,4 @@
+namespace QuadaRo.AppList.Dialogs
+{
+    public delegate void FormCloseDelegate();
+}
