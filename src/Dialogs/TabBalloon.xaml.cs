@@ -349,9 +349,6 @@ namespace QuadaRo.AppList.Dialogs
             }
             if (AlignDirection == Direction.Bottom || AlignDirection == Direction.Top)
             {
-                // The Y offset is taken again here without the DPI factor and with the opposite
-                // sign from the one used above.
-                top = localAnchor.Y - _anchorPoint.Y;
                 if (top < _dPreTop - rect.Top) // as top < ddprtop - rcParent.top we can never go above parent window
                 {
                     if (top <= _dPreTop - rect.Bottom + VerticalWindowWidth)  

@@ -209,7 +209,7 @@ namespace QuadaRo.AppList.Model
             SortItems = string.Compare(sOrder, "True", StringComparison.Ordinal) == 0;
             if (!string.IsNullOrEmpty(sval))
             {
-                string[] sArray = sval.Split(',');
+                string[] sArray = sval.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < sArray.Count(); i++)
                 {
                     string sID = sArray[i];
