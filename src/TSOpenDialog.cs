@@ -336,10 +336,13 @@ namespace QuadaRo.AppList
                     // Unhooked before launching so the dropped view raises no further close
                     // callbacks here.
                     _openDialog.CloseForm -= DialogCloseForm;
-                    // An empty caption means nothing was chosen and no launch is requested.
-                    if (!string.IsNullOrEmpty(_openDialog.SelectedCaption))
-                        _fpLaunchApp(_openDialog.SelectedCaption);
+                    // The closed view is dropped before the launch, so a throwing callback still
+                    // lets the next DisplayView create a new one. An empty caption means nothing was
+                    // chosen and no launch is requested.
+                    var caption = _openDialog.SelectedCaption;
                     _openDialog = null;
+                    if (!string.IsNullOrEmpty(caption))
+                        _fpLaunchApp(caption);
                 }
             }
             catch (Exception ex)

@@ -122,6 +122,7 @@ namespace QuadaRo.AppList.Dialogs
             }
 
             ToolTipText = tooltipText;
+            OnPropertyChanged(nameof(ToolTipText));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

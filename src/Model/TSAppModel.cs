@@ -209,7 +209,7 @@ namespace QuadaRo.AppList.Model
             SortItems = string.Compare(sOrder, "True", StringComparison.Ordinal) == 0;
             if (!string.IsNullOrEmpty(sval))
             {
-                string[] sArray = sval.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] sArray = sval.Split(new[] { Constants.DelimiterID }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < sArray.Count(); i++)
                 {
                     string sID = sArray[i];
@@ -233,14 +233,15 @@ namespace QuadaRo.AppList.Model
                             _dispatcher.BeginInvoke(UIAddItem, app);
                         }
                 }
-                // Items whose ID is not in the saved list were added after the last save; they are
-                // appended after the saved ones and marked New.
+                // Items whose ID is not in the saved list are appended after the saved ones; those
+                // that Save would write were added after the last save and are marked New.
                 foreach (TSApplicationItem appItem in _applicationItems)
                 {
                     if (string.IsNullOrEmpty(sArray.FirstOrDefault(ss => ss == appItem.ID.ToString(CultureInfo.InvariantCulture))))
                         if (UIAddItem != null && FilterFlagHelper.IsSet(FilterOptions, appItem.Type))
                         {
-                            appItem.Status = (int)TSApplicationItem.AppStatus.New;
+                            if (appItem.ID == 999 || (appItem.Type != (int)TSApplicationItem.AppType.Version && appItem.ID != 0))
+                                appItem.Status = (int)TSApplicationItem.AppStatus.New;
                             _dispatcher.BeginInvoke(UIAddItem, appItem);
                         }
                 }
