@@ -111,9 +111,7 @@ namespace QuadaRo.AppList.Model
                     TSApplicationItem it = _applicationItems.First(app => string.Compare(app.Caption, item.GetOriginalCaption(), StringComparison.Ordinal) == 0);
                     if (it != null)
                     {
-                        // ID 999 is always saved, even if it is a Version item; all other Version
-                        // items and items with ID 0 are left out of the saved order.
-                        if (it.ID == 999 || (it.Type != (int) TSApplicationItem.AppType.Version && it.ID != 0))
+                        if (IsSaved(it))
                         {
                             if (it.Status == (int)TSApplicationItem.AppStatus.New)
                                 sValue += string.Format("[{0}{1}", it.ID, Constants.DelimiterID);
@@ -240,7 +238,7 @@ namespace QuadaRo.AppList.Model
                     if (string.IsNullOrEmpty(sArray.FirstOrDefault(ss => ss == appItem.ID.ToString(CultureInfo.InvariantCulture))))
                         if (UIAddItem != null && FilterFlagHelper.IsSet(FilterOptions, appItem.Type))
                         {
-                            if (appItem.ID == 999 || (appItem.Type != (int)TSApplicationItem.AppType.Version && appItem.ID != 0))
+                            if (IsSaved(appItem))
                                 appItem.Status = (int)TSApplicationItem.AppStatus.New;
                             _dispatcher.BeginInvoke(UIAddItem, appItem);
                         }
@@ -257,6 +255,14 @@ namespace QuadaRo.AppList.Model
             // False tells Initialize the items were already queued here, so it does not add them a
             // second time.
             return false;
+        }
+        /// <summary>
+        /// ID 999 is always saved, even if it is a Version item; all other Version items and items
+        /// with ID 0 are left out of the saved order.
+        /// </summary>
+        static bool IsSaved(TSApplicationItem it)
+        {
+            return it.ID == 999 || (it.Type != (int) TSApplicationItem.AppType.Version && it.ID != 0);
         }
         /// <summary>
         /// Maps AppType to the filter category it belongs to; unknown types count as NativeApps.
