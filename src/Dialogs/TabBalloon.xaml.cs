@@ -220,7 +220,7 @@ namespace QuadaRo.AppList.Dialogs
             var wndHelper = new WindowInteropHelper(this);
 
 
-            int exStyle = (int)Win32Interops.GetWindowLong(wndHelper.Handle, (int)GetWindowLongFields.GWL_EXSTYLE);
+            int exStyle = Win32Interops.GetWindowLong(wndHelper.Handle, (int)GetWindowLongFields.GWL_EXSTYLE);
         }
 
         protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
@@ -263,13 +263,10 @@ namespace QuadaRo.AppList.Dialogs
             RECT rect;
             Win32Interops.GetRect(_parentHandle, out rect);
 
-            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
-            {
-                rect.Left = (int)(rect.Left * _dDpix);
-                rect.Top = (int)(rect.Top * _dDpiy);
-                rect.Bottom = (int)(rect.Bottom * _dDpiy);
-                rect.Right = (int)(rect.Right * _dDpix);
-            }
+            rect.Left = (int)(rect.Left * _dDpix);
+            rect.Top = (int)(rect.Top * _dDpiy);
+            rect.Bottom = (int)(rect.Bottom * _dDpiy);
+            rect.Right = (int)(rect.Right * _dDpix);
 
             // A 5-unit dead zone keeps a small jitter during a click from changing the cursor.
             if (Math.Abs(left) > 5 || Math.Abs(top) > 5)
@@ -534,13 +531,10 @@ namespace QuadaRo.AppList.Dialogs
             Win32Interops.GetRect(_parentHandle, out pRect);
 
             // Adjustment for scaling
-            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
-            {
-                pRect.Left = (int)(pRect.Left * _dDpix);
-                pRect.Top = (int)(pRect.Top * _dDpiy);
-                pRect.Bottom = (int)(pRect.Bottom * _dDpiy);
-                pRect.Right = (int)(pRect.Right * _dDpix);
-            }
+            pRect.Left = (int)(pRect.Left * _dDpix);
+            pRect.Top = (int)(pRect.Top * _dDpiy);
+            pRect.Bottom = (int)(pRect.Bottom * _dDpiy);
+            pRect.Right = (int)(pRect.Right * _dDpix);
 
 
             Direction? newDirection = GetDirection(pRect);
@@ -690,13 +684,10 @@ namespace QuadaRo.AppList.Dialogs
              Win32Interops.GetRect(_parentHandle, out _parentRect);
 
             // Adjustment for scaling
-            using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
-            {
-                _parentRect.Left = (int)(_parentRect.Left * _dDpix);
-                _parentRect.Top = (int)(_parentRect.Top * _dDpiy);
-                _parentRect.Bottom = (int)(_parentRect.Bottom * _dDpiy);
-                _parentRect.Right = (int)(_parentRect.Right * _dDpix);
-            }
+            _parentRect.Left = (int)(_parentRect.Left * _dDpix);
+            _parentRect.Top = (int)(_parentRect.Top * _dDpiy);
+            _parentRect.Bottom = (int)(_parentRect.Bottom * _dDpiy);
+            _parentRect.Right = (int)(_parentRect.Right * _dDpix);
 
             switch (AlignDirection)
             {
