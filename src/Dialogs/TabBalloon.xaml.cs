@@ -348,9 +348,9 @@ namespace QuadaRo.AppList.Dialogs
             {
                 if (top < _dPreTop - rect.Top) // as top < ddprtop - rcParent.top we can never go above parent window
                 {
-                    if (top <= _dPreTop - rect.Bottom + VerticalWindowWidth)  
+                    if (top <= _dPreTop - rect.Bottom + HorizontalWindowHeight)  
                     {
-                        Top = (rect.Bottom - VerticalWindowWidth);   
+                        Top = (rect.Bottom - HorizontalWindowHeight);   
                     }
                     else
                     {
@@ -820,19 +820,19 @@ namespace QuadaRo.AppList.Dialogs
             {                
                 // A right tab grows to the left, so Left moves by the same 5 units that Width
                 // changes, keeping the right edge on the parent's edge.
-                Left += 5;      
+                Left += OpenWidth;      
                 Width -= OpenWidth;                               
                 return;
             }                
             if (bOpen && AlignDirection == Direction.Right)
             {                
-                Left -= 5;   
+                Left -= OpenWidth;   
                 Width += OpenWidth;
                 return;
             }
             if (!bOpen && AlignDirection == Direction.Left)
             {
-                Width -= 5;
+                Width -= OpenWidth;
                 return;                
             }
             if (bOpen && AlignDirection == Direction.Left)
