@@ -126,13 +126,13 @@ namespace QuadaRo.AppList.Dialogs
             {
                 // The model loads on a worker thread so the window can appear before the list is
                 // filled. The list handlers are attached here, once the window handle exists.
-                var w1 = new BackgroundWorker();
-                w1.DoWork += BackgroundWorkerDoWork;
-                w1.RunWorkerCompleted += BackgroundWorkerRunWorkerCompleted;
-                w1.RunWorkerAsync(1000);
+                var worker = new BackgroundWorker();
+                worker.DoWork += BackgroundWorkerDoWork;
+                worker.RunWorkerCompleted += BackgroundWorkerRunWorkerCompleted;
+                worker.RunWorkerAsync(1000);
                 _lstApps.Drop += LstAppsDrop;
                 _lstApps.MouseLeftButtonUp += LstAppsMouseLeftButtonUp;
-                _lstApps.PreviewKeyUp += LstAppsPreviousKeyUp;
+                _lstApps.PreviewKeyUp += LstAppsPreviewKeyUp;
             }
             catch (Exception exception)
             {
@@ -249,7 +249,7 @@ namespace QuadaRo.AppList.Dialogs
         }
 
         // ReSharper disable once InconsistentNaming
-        private void LstAppsPreviousKeyUp(object sender, KeyEventArgs e)
+        private void LstAppsPreviewKeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return || e.Key == Key.Space)
             {
@@ -385,8 +385,7 @@ namespace QuadaRo.AppList.Dialogs
         public event PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged(string propertyName)
         {
-            var handler = PropertyChanged;
-            handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         public event FormCloseDelegate CloseForm;
         private void BtnCloseClick(object sender, RoutedEventArgs e)
