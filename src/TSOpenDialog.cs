@@ -179,13 +179,13 @@ namespace QuadaRo.AppList
             _balloon.SetLocation();
         }
 
-        public Screen GetScreen(TabBalloon dlg)
+        public Screen GetScreen(TabBalloon tab)
         {
             // Returns the screen whose working area holds the tab's top-left corner, or null when
             // it lies on none, in which case the adjust steps leave the dialog where it is.
             foreach (var screen in Screen.AllScreens)
             {
-                var p = new System.Drawing.Point(Convert.ToInt32(dlg.Left), Convert.ToInt32(dlg.Top));
+                var p = new System.Drawing.Point(Convert.ToInt32(tab.Left), Convert.ToInt32(tab.Top));
                 if (screen.WorkingArea.Contains(p))
                     return screen;
             }
@@ -249,10 +249,10 @@ namespace QuadaRo.AppList
         {
             try
             {
-                var dlg = GetScreen(_balloon);
-                if (dlg != null)
+                var screen = GetScreen(_balloon);
+                if (screen != null)
                 {
-                    var rect = dlg.WorkingArea;
+                    var rect = screen.WorkingArea;
                     var width = _openDialog.Left + _openDialog.Width;
                     if (width > rect.Right)
                     {
@@ -273,14 +273,14 @@ namespace QuadaRo.AppList
         {
             try
             {
-                var dlg = GetScreen(_balloon);
-                if (dlg != null)
+                var screen = GetScreen(_balloon);
+                if (screen != null)
                 {
                     // delta is the part of the screen taken by the taskbar or other reserved
                     // areas; it is subtracted so the dialog is lifted above that strip when it
                     // would overflow the bottom.
-                    double delta = dlg.Bounds.Height - dlg.WorkingArea.Height;
-                    var rect = dlg.WorkingArea;
+                    double delta = screen.Bounds.Height - screen.WorkingArea.Height;
+                    var rect = screen.WorkingArea;
                     var height = _openDialog.Top + _openDialog.Height;
                     if (height > rect.Bottom)
                     {
