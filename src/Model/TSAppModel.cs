@@ -39,10 +39,9 @@ namespace QuadaRo.AppList.Model
                     // From here on, Type holds a FilterFlag value rather than an AppType value, so
                     // it can be checked against FilterOptions.
                     it.Type = ConvertTSAppType(it.Type);
-                    TSApplicationItem it1 = it;
                     // Captions act as the key of the alphabetical index; a duplicate caption makes
                     // Add throw and stops construction.
-                    _dictionary.Add(it1.Caption, it1);
+                    _dictionary.Add(it.Caption, it);
                 }
         }
 
